@@ -31,7 +31,7 @@ public class GridUi : MonoBehaviour
         // Each tile is keyed by the grid point of its world position; two tiles on the same point
         // would make ToDictionary throw.
         var tilesInWorldSpace = tiles.ToDictionary(t => new Point2D(t.transform.position));
-        var tileCollisions = this.grid.TestCollision(tilesInWorldSpace.Keys.ToArray());
+        var tileCollisions = this.grid.TestCollision(tilesInWorldSpace.Keys.ToArray(), this.tower);
         var towerGridPoints = this.tower.GetGridPoints();
 
         foreach (var tileAndPoint in tilesInWorldSpace)

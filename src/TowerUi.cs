@@ -1,4 +1,3 @@
-using Assets.Src.Constants;
 using Assets.Src.Player;
 using Assets.Src.UI;
 using TMPro;

@@ -103,6 +103,10 @@ namespace Assets.Src.Mobs
                         GoalReached();
                         return;
                     }
+
+                    // Otherwise wait here for the path of the next leg
+                    GetPath();
+                    currentPathPoint = null;
                 }
                 else
                 {

@@ -275,11 +275,13 @@ namespace Assets.Src.Pathfinding
                 try
                 {
                     // An empty queue costs a 5 ms sleep per poll, not a busy spin.
-                    if (!tickets.TryDequeue(out ticket, out ticketPriority))
+                    if (!tickets.TryDequeue(out ticket))
                     {
                         Thread.Sleep(TimeSpan.FromMilliseconds(5));
                         continue;
                     }
+
+                    ticketPriority = (int)ticket.ticketRequest.ticketPriority;
 
                     Thread.Sleep(TimeSpan.FromMilliseconds(100));
                     // Runs on the worker thread, so processingRequest must not touch Unity objects
