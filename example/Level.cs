@@ -86,6 +86,8 @@ public class Level
         var curvedProjectile = rock.AddComponent<CurvedProjectile>();
         curvedProjectile.speed = 8;
         curvedProjectile.damage = 15;
+        curvedProjectile.directionChangeSpeed = 360;
+        curvedProjectile.acceleration = 12;
         Make("RockSprite", 0, 0, rock.transform).AddComponent<SpriteRenderer>().sprite = Art("rock", 0.4f, 0.4f, 0);
         var explosion = rock.AddComponent<Explosion>();
         explosion.explodeOnGameObjectDisable = true;
@@ -119,8 +121,8 @@ public class Level
         roundNumber = Text("RoundNumber", 8, 5.5f);
         roundNumber.gameObject.AddComponent<RoundNumberUi>().roundText = roundNumber;
 
-        routes = Routes("Routes", 0, false);
-        placingRoutes = Routes("PlacingRoutes", 1, true);
+        routes = Routes("Routes", false);
+        placingRoutes = Routes("PlacingRoutes", true);
 
         var performanceTest = Make("PathfinderPerformanceTest", 0, 0).AddComponent<PathfinderPerformanceTest>();
         performanceTest.pathfinder = pathfinder;
@@ -251,11 +253,11 @@ public class Level
         return Make(name, x, y).AddComponent<TextMeshProUGUI>();
     }
 
-    private WaypointPathRenderer Routes(string name, int staticNumber, bool onlyWhenActivelyPlacingTowers)
+    private WaypointPathRenderer Routes(string name, bool onlyWhenActivelyPlacingTowers)
     {
         var line = Prefab(name + "Line");
         line.AddComponent<LineRenderer>().material = new Material { name = name + " dashes" };
-        line.AddComponent<ScrollingTexture>().staticNumber = staticNumber;
+        line.AddComponent<ScrollingTexture>();
         var routeRenderer = Make(name, 0, 0).AddComponent<WaypointPathRenderer>();
         routeRenderer.linePrefab = line;
         routeRenderer.towerListUi = towerList;

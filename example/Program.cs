@@ -17,7 +17,10 @@ public static class Program
 {
     private const string Commands = "commands: wait S | start | drag N X Y | drop | pan DX DY | key K | show";
     private static readonly Stopwatch Clock = Stopwatch.StartNew();
-    private static Level level;
+    /// <summary>
+    /// The loaded level; a test may set its own.
+    /// </summary>
+    public static Level level;
     private static TowerUi dragging;
 
     public static void Main()
@@ -40,7 +43,7 @@ public static class Program
         }
     }
 
-    private static void Run(string[] words)
+    public static void Run(params string[] words)
     {
         try
         {
