@@ -5,7 +5,7 @@ using Xunit;
 
 public class RoundTests
 {
-    private static Round Round(RoundStart start, float delay, float waveDelay, Transform[] waypoints, GameObject mob, int count, float spawnRate)
+    public static Round Round(RoundStart start, float delay, float waveDelay, Transform[] waypoints, GameObject mob, int count, float spawnRate)
     {
         var wave = new Wave { waveDelay = waveDelay, waypoints = waypoints, mobs = new[] { new Mob { MobPrefab = mob, mobCount = count, spawnRate = spawnRate } } };
         return new Round { roundStart = start, roundDelay = delay, waves = new[] { wave } };
