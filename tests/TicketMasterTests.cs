@@ -45,30 +45,39 @@ public class TicketMasterTests
         return ticketMaster;
     }
 
-    private static TicketRequest Request(List<string> done, string name, TicketPriority priority, Func<object> work = null)
+    private readonly List<string> done = new List<string>();
+    private readonly ManualResetEventSlim release = new ManualResetEventSlim();
+    private int finished;
+
+    private TicketRequest Request(string name, TicketPriority priority)
     {
-        return new TicketRequest(0, priority, result => done.Add(name), work ?? (() => name));
+        return new TicketRequest(0, priority, result => done.Add(name), () => Interlocked.Increment(ref finished));
     }
 
-    [Fact]
-    public void HighRunsBeforeLowAndResultsAreCappedPerFrame()
+    /// <summary>
+    /// Holds the one worker with a ticket until release is set, so the tickets queued meanwhile wait.
+    /// </summary>
+    private Ticket Occupy(TicketMaster ticketMaster, string name)
     {
-        var ticketMaster = LoneTicketMaster(2);
-        var done = new List<string>();
         var busy = new ManualResetEventSlim();
-        var release = new ManualResetEventSlim();
-        var finished = 0;
-        ticketMaster.GetTicket(Request(done, "blocker", TicketPriority.Low, () =>
+        var ticket = ticketMaster.GetTicket(new TicketRequest(0, TicketPriority.Low, result => done.Add(name), () =>
         {
             busy.Set();
             release.Wait();
             return Interlocked.Increment(ref finished);
         }));
         Assert.True(busy.Wait(2000));
-        foreach (var (name, priority) in new[] { ("low", TicketPriority.Low), ("medium", TicketPriority.Medium), ("high", TicketPriority.High) })
-        {
-            ticketMaster.GetTicket(Request(done, name, priority, () => Interlocked.Increment(ref finished)));
-        }
+        return ticket;
+    }
+
+    [Fact]
+    public void HighRunsBeforeLowAndResultsAreCappedPerFrame()
+    {
+        var ticketMaster = LoneTicketMaster(2);
+        Occupy(ticketMaster, "blocker");
+        ticketMaster.GetTicket(Request("low", TicketPriority.Low));
+        ticketMaster.GetTicket(Request("medium", TicketPriority.Medium));
+        ticketMaster.GetTicket(Request("high", TicketPriority.High));
 
         release.Set();
         Assert.True(SpinWait.SpinUntil(() => finished == 4, 3000));
@@ -83,18 +92,8 @@ public class TicketMasterTests
     public void ReturnedTicketsNeverReachTheirListener()
     {
         var ticketMaster = LoneTicketMaster(4);
-        var done = new List<string>();
-        var busy = new ManualResetEventSlim();
-        var release = new ManualResetEventSlim();
-        var finished = 0;
-        var running = ticketMaster.GetTicket(Request(done, "running", TicketPriority.Low, () =>
-        {
-            busy.Set();
-            release.Wait();
-            return Interlocked.Increment(ref finished);
-        }));
-        Assert.True(busy.Wait(2000));
-        var queued = ticketMaster.GetTicket(Request(done, "queued", TicketPriority.Low, () => Interlocked.Increment(ref finished)));
+        var running = Occupy(ticketMaster, "running");
+        var queued = ticketMaster.GetTicket(Request("queued", TicketPriority.Low));
         ticketMaster.ReturnTicket(queued);
         ticketMaster.ReturnTicket(running);
         ticketMaster.ReturnTicket(null);

@@ -31,5 +31,37 @@ namespace Assets.Src.Towers
         {
             return IsPlaced && creaturesInRange.Any();
         }
+
+        /// <summary>
+        /// Shoots while the tower can fire, unless its fire rate is fixed.
+        /// </summary>
+        protected void UpdateShootingAnimation(Animator animator)
+        {
+            if (this.fixedFireRate)
+                return;
+
+            animator.SetBool("IsShooting", this.CanFire());
+            // The animator plays at the fire-rate multiplier, so a fireRate of 2 runs the shooting
+            // animation twice as fast.
+            animator.speed = this.towerSpecifications.fireRate;
+        }
+
+        /// <summary>
+        /// Fires a projectile from the pool at the creature in range that is nearest its goal.
+        /// </summary>
+        protected void FireAtNearestCreature()
+        {
+            // Targets the creature with the smallest DistanceToTarget; with nothing in range there is
+            // no target and nothing is fired.
+            var targetEnemy = this.creaturesInRange.OrderBy(c => c.DistanceToTarget).FirstOrDefault();
+            if (targetEnemy == null)
+                return;
+
+            var newProjectile = PoolManager.GetObject(this.projectilePrefab)
+                                      .GetComponent<Assets.Src.Weapons.Projectile>();
+            newProjectile.SetTarget(this.projectileStartPosition.position,
+                (targetEnemy.transform, targetEnemy.GetCenterOffset(), targetEnemy));
+            newProjectile.damage = this.towerSpecifications.damage;
+        }
     }
 }
