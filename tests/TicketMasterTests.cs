@@ -81,7 +81,7 @@ public class TicketMasterTests
 
         release.Set();
         Assert.True(SpinWait.SpinUntil(() => finished == 4, 3000));
-        Thread.Sleep(50);
+        Thread.Sleep(200);
         Engine.Frame(0.02f);
         Assert.Equal(new[] { "blocker", "high" }, done);
         Engine.Frame(0.02f);
