@@ -81,6 +81,11 @@ public class TileOccupant : PoolObject, IDamagable, ITileOccupant
         }
     }
 
+    private void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+    }
+
     private void Start()
     {}
 

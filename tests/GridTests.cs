@@ -104,6 +104,10 @@ public class GridTests
         Assert.Equal(1, died);
         Assert.False(level.wall[0].gameObject.activeSelf);
         Assert.Null(level.grid.GetOccupant(new Point2D(-2, -20)));
+
+        // Once its scene is left, the dead occupant does not lock in again when another one loads.
+        Play.Level();
+        Assert.Null(level.grid.GetOccupant(new Point2D(-2, -20)));
     }
 
     [Fact]

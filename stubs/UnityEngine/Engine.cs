@@ -34,12 +34,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Leaves the current scene (its behaviours are disabled and its objects count as destroyed).</summary>
+        /// <summary>Leaves the current scene: its behaviours are disabled, then destroyed, and its objects count as destroyed.</summary>
         public static void NewScene()
         {
             foreach (var behaviour in ActiveComponents().OfType<Behaviour>().Where(b => b.awoken && b.enabled).ToList())
             {
                 Send(behaviour, "OnDisable");
+            }
+
+            foreach (var behaviour in objects.SelectMany(g => g.components).OfType<Behaviour>().Where(b => b.awoken).ToList())
+            {
+                Send(behaviour, "OnDestroy");
             }
 
             foreach (var gameObject in objects)
@@ -51,7 +56,6 @@ namespace UnityEngine
             objects.Clear();
             loaded = false;
             Time.time = Time.deltaTime = 0;
-            SceneManager.Reset();
             Input.Reset();
         }
 

@@ -77,8 +77,5 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         internal static void RaiseSceneLoaded() => sceneLoaded?.Invoke(new Scene { name = "Level" }, LoadSceneMode.Single);
-
-        /// <summary>The handlers belong to the objects of the scene that was left.</summary>
-        internal static void Reset() => sceneLoaded = null;
     }
 }
