@@ -16,7 +16,8 @@ public static class Play
 {
     static Play()
     {
-        // Each level's TicketMaster holds its workers' pool threads for good.
+        // Each level's TicketMaster holds its workers' pool threads until its scene is left; the
+        // pool would add them only slowly.
         ThreadPool.SetMinThreads(256, 256);
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Engine.Boot(typeof(LevelSpawner).Assembly);

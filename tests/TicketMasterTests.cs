@@ -105,6 +105,17 @@ public class TicketMasterTests
     }
 
     [Fact]
+    public void ADestroyedTicketMasterStopsItsWorkers()
+    {
+        var ticketMaster = LoneTicketMaster(4);
+        Engine.NewScene();
+        Thread.Sleep(100);
+        ticketMaster.GetTicket(Request("late", TicketPriority.High));
+        Thread.Sleep(400);
+        Assert.Equal(0, finished);
+    }
+
+    [Fact]
     public void RequestsWithoutListenerOrWorkAreRefused()
     {
         var ticketMaster = LoneTicketMaster(4);

@@ -73,15 +73,17 @@ namespace Assets.Src.Pathfinding
         /// main thread.
         /// </summary>
         private ConcurrentQueue<TicketResponse> finishedTickets = new ConcurrentQueue<TicketResponse>();
+        private List<TicketProcessor> ticketProcessors = new List<TicketProcessor>();
         private int resultsPerUpdate;
 
         private void Awake()
         {
-            // Each worker loops until stopped, so each permanently occupies one thread-pool
-            // thread.
+            // Each worker loops until OnDestroy stops it, occupying one thread-pool thread until
+            // then.
             for (int i = 0; i < workerCount; ++i)
             {
-                ThreadPool.QueueUserWorkItem(new TicketProcessor(tickets, finishedTickets).DoWork);
+                ticketProcessors.Add(new TicketProcessor(tickets, finishedTickets));
+                ThreadPool.QueueUserWorkItem(ticketProcessors[i].DoWork);
             }
 
             ThreadPool.GetAvailableThreads(out int workerThreadsAvailable, out int completionThreadsAvailable);
@@ -92,6 +94,11 @@ namespace Assets.Src.Pathfinding
                 $"max: ({maxWorkerThreads}/{maxCompletionThreads}) " + 
                 $"min: ({minWorkerThreads}/{minCompletionThreads}) " +
                 $"available: ({workerThreadsAvailable}/{completionThreadsAvailable}))");
+        }
+
+        private void OnDestroy()
+        {
+            ticketProcessors.ForEach(p => p.Stop());
         }
 
         private void Update()
