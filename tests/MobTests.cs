@@ -32,17 +32,30 @@ public class MobTests
     [Fact]
     public void Job5_AMobWalksEveryLegAndDiesAtTheGoalWithoutPaying()
     {
-        var (level, goblin) = OneGoblin(20);
+        // A sprite drawn facing left, and a turn waypoint off the tile centre that rounds to (-8, -6).
+        var (level, goblin) = OneGoblin(20, l =>
+        {
+            l.goblin.GetComponent<Creature>().mobSpriteIsFacingRight = false;
+            l.spawner.defaultWaypoints[1].position = new Vector3(-7.6f, -5.6f);
+        });
         float nearTurn = 100, nearGap = 100;
+        int facingTheWay = 0, facingBack = 0;
         Assert.True(Play.Run(8, () =>
         {
             nearTurn = Math.Min(nearTurn, Distance(goblin, -8, -6));
             nearGap = Math.Min(nearGap, Distance(goblin, -1.5f, 4.5f));
+            if (goblin.CurrentDirection.x > 0.1f)
+            {
+                _ = goblin.mainSprite.flipX ? facingTheWay++ : facingBack++;
+            }
+
             return !goblin.gameObject.activeSelf;
         }));
 
         Assert.InRange(nearTurn, 0, 0.5f);
         Assert.InRange(nearGap, 0, 1);
+        Assert.True(facingTheWay > 0);
+        Assert.Equal(0, facingBack);
         Assert.Equal(250, level.currency.CurrentCurrency);
     }
 

@@ -55,8 +55,8 @@ namespace Assets.Src.Mobs
         {
             base.Update();
 
-            // Flips only sprites drawn facing right, and only while moving left.
-            mainSprite.flipX = CurrentDirection.x < 0f && mobSpriteIsFacingRight;
+            // Flips the sprite while the mob walks against the way it is drawn facing.
+            mainSprite.flipX = mobSpriteIsFacingRight ? CurrentDirection.x < 0f : CurrentDirection.x > 0f;
         }
 
         protected override void GoalReached()

@@ -291,16 +291,16 @@ namespace Assets.Src.Mobs
             // be next to the entry, if the recalculated path pops the next tile off we continue normally, however if the recalculated
             // path picks up the entry node again we will retrace our steps
             if (!grid.TryGetTile(new Point2D(
-                (int)waypoints[waypointIndex - 1].position.x,
-                (int)waypoints[waypointIndex - 1].position.y), out startWaypointTile))
+                waypoints[waypointIndex - 1].position.x,
+                waypoints[waypointIndex - 1].position.y), out startWaypointTile))
             {
                 Debug.LogWarning("Could not get ending point for PathFollower " + name);
                 return;
             }
 
             if (!grid.TryGetTile(new Point2D(
-                (int)waypoints[waypointIndex].position.x, 
-                (int)waypoints[waypointIndex].position.y), out Tile endTile))
+                waypoints[waypointIndex].position.x, 
+                waypoints[waypointIndex].position.y), out Tile endTile))
             {
                 Debug.LogWarning("Could not get ending point for PathFollower " + name);
                 return;
