@@ -85,10 +85,20 @@ public class TowerTests
 
         Assert.True(Play.Run(4, () => target.GetCurrentHealth() < 30));
         Assert.Equal(18, target.GetCurrentHealth());
-        // The rock prefab's 15 damage: 70% within 0.5, 30% within 1.5, nothing beyond.
-        Assert.Equal(19.5f, inner.GetCurrentHealth());
-        Assert.Equal(25.5f, outer.GetCurrentHealth());
+        // The tower's 12 damage: 70% within 0.5, 30% within 1.5, nothing beyond.
+        Assert.Equal(21.6, inner.GetCurrentHealth(), 4);
+        Assert.Equal(26.4, outer.GetCurrentHealth(), 4);
         Assert.Equal(30, far.GetCurrentHealth());
+
+        // A rock set not to explode on disable only hits its target.
+        level = Play.Level(l => l.rock.GetComponent<Explosion>().explodeOnGameObjectDisable = false);
+        Play.Spawn<Tower>(level.canonTower, 0, -4);
+        target = Play.Spawn<Creature>(level.goblin, 2, -4);
+        inner = Play.Spawn<Creature>(level.goblin, 2.3f, -4);
+        Assert.True(Play.Run(4, () => target.GetCurrentHealth() < 30));
+        Play.Run(0.04f);
+        Assert.Equal(30, inner.GetCurrentHealth());
+        Assert.Empty(Object.FindObjectsOfType<OneOffAnimation>());
     }
 
     [Fact]

@@ -20,7 +20,10 @@ namespace Assets.Src.Weapons
         public float overrideDamage;
 
         private Projectile projectile;
-        private float damage;
+
+        // An override above 0.001 wins; otherwise the projectile's damage as it explodes is used, or
+        // 0 when there is no projectile.
+        private float damage => this.overrideDamage > 0.001 ? this.overrideDamage : this.projectile?.damage ?? 0;
 
         //the first disable happens right after spawning, so it must not trigger an explosion
         private bool wasInitialized;
@@ -32,9 +35,6 @@ namespace Assets.Src.Weapons
             this.explosionDropOffs = explosionDropOffs.OrderByDescending(d => d.distance).ToList();
 
             this.projectile = this.GetComponent<Projectile>();
-            // An override above 0.001 wins; otherwise the projectile's damage is used, or 0 when
-            // there is no projectile.
-            this.damage = this.overrideDamage > 0.001 ? this.overrideDamage : this.projectile?.damage ?? 0;
         }
 
         private void OnDrawGizmosSelected()
@@ -47,9 +47,9 @@ namespace Assets.Src.Weapons
 
         private void OnDisable()
         {
-            // If the object is still active, only this component was disabled, and that must not
-            // cause an explosion.
-            if (this.gameObject.activeInHierarchy)
+            // Only an explosive set to explode on disable explodes; if the object is still active, only
+            // this component was disabled, and that must not cause an explosion.
+            if (!this.explodeOnGameObjectDisable || this.gameObject.activeInHierarchy)
                 return;
 
             if (!this.wasInitialized)
