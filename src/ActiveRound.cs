@@ -19,8 +19,8 @@ public class ActiveRound
     public Round round { get; }
 
     /// <summary>
-    /// A round whose waves hold no mobs counts as done at once. Otherwise every spawned name needs
-    /// a matching dead count, and nothing spawned yet means not done.
+    /// A round whose waves hold no mobs counts as done at once. Otherwise every mob of its waves
+    /// must have spawned, and every spawned name needs a matching dead count.
     /// </summary>
     public bool IsCompleted()
     {
@@ -29,7 +29,8 @@ public class ActiveRound
             return true;
         }
         
-        return spawnedMobs.Count > 0 && spawnedMobs.All(s => deadMobs.TryGetValue(s.Key, out var deadCount) && deadCount == s.Value); 
+        return spawnedMobs.Count > 0 && spawnedMobs.Values.Sum(count => count + 1) == round.waves.Sum(w => w.mobs.Sum(m => m.mobCount))
+            && spawnedMobs.All(s => deadMobs.TryGetValue(s.Key, out var deadCount) && deadCount == s.Value); 
     }
 
     /// <summary>

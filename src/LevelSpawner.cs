@@ -148,11 +148,12 @@ public class LevelSpawner : MonoBehaviour
     }
 
     /// <summary>
-    /// Throws if rounds is empty.
+    /// Starts the level over from its first round. Throws if rounds is empty.
     /// </summary>
     public void StartLevel()
     {
         activeRounds.Clear();
+        mobSpawners.Clear();
         var nextRound = GetNextRound();
         StartRound(nextRound);
     }
@@ -181,9 +182,8 @@ public class LevelSpawner : MonoBehaviour
                 .ToArray());
         }
 
-        // All waves' spawners are walked here, not only this round's, and the spawn counts go to
-        // whichever round is being updated.
-        foreach (var roundMobSpawners in mobSpawners.Values)
+        // Only this round's waves' spawners are walked, so the spawns count for this round.
+        foreach (var roundMobSpawners in activeRound.round.waves.Where(mobSpawners.ContainsKey).Select(w => mobSpawners[w]))
         {
 
             foreach (var mobSpawner in roundMobSpawners)

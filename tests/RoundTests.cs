@@ -77,6 +77,39 @@ public class RoundTests
         level.spawner.StartLevel();
         Assert.Equal(1, level.spawner.currentRound);
         Assert.True(Play.Run(0.1f, () => Mobs("Goblin").Length == 1));
+
+        // Pressed again, the level starts over: the first round spawns anew.
+        level.spawner.StartLevel();
+        Assert.Equal(1, level.spawner.currentRound);
+        Assert.True(Play.Run(0.1f, () => Mobs("Goblin").Length == 2));
+    }
+
+    private static void KillAll()
+    {
+        foreach (var mob in Object.FindObjectsOfType<Creature>())
+        {
+            mob.TakeDamage(1000);
+        }
+    }
+
+    [Fact]
+    public void OverlappingRoundsCountTheirOwnMobsAndWaitForTheirLaterWaves()
+    {
+        var level = Play.Level(l =>
+        {
+            var first = Round(RoundStart.WaitForPreviousToStart, 0, 0, new Transform[0], l.goblin, 1, 1);
+            first.waves = first.waves.Append(Round(RoundStart.WaitForPreviousToStart, 0, 0.6f, new Transform[0], l.orc, 1, 1).waves[0]).ToArray();
+            l.spawner.rounds = new[] { first, Round(RoundStart.WaitForPreviousToStart, 0.2f, 0, new Transform[0], l.goblin, 2, 0.2f) };
+        });
+
+        // The second round's second goblin spawns while the first round is still running.
+        Assert.True(Play.Run(0.5f, () => Mobs("Goblin").Length == 3));
+        KillAll();
+        Assert.False(level.spawner.IsLevelCompleted);
+        Assert.True(Play.Run(0.3f, () => Mobs("Orc").Length == 1));
+        Assert.False(level.spawner.IsLevelCompleted);
+        KillAll();
+        Assert.True(level.spawner.IsLevelCompleted);
     }
 
     [Fact]
