@@ -13,7 +13,10 @@ public class ScrollingTexture : MonoBehaviour
     /// step.
     /// </summary>
     private static Dictionary<int, Vector2> TextureOffsets = new Dictionary<int, Vector2>();
-    private static bool MasterTimeManagerSet = false;
+    /// <summary>
+    /// The staticNumbers that have a master.
+    /// </summary>
+    private static HashSet<int> MasterTimeManagerSet = new HashSet<int>();
     private bool masterTimeManager = false;
 
     private void Start()
@@ -26,11 +29,11 @@ public class ScrollingTexture : MonoBehaviour
 
     private void OnEnable()
     {
-        if (!MasterTimeManagerSet)
+        if (MasterTimeManagerSet.Add(staticNumber))
         {
-            // The first instance to be enabled is the only one that advances the shared offset;
-            // the others just read it.
-            masterTimeManager = MasterTimeManagerSet = true;
+            // The first instance of a staticNumber to be enabled is the only one that advances its
+            // shared offset; the others just read it.
+            masterTimeManager = true;
         }
     }
 
@@ -38,9 +41,10 @@ public class ScrollingTexture : MonoBehaviour
     {
         if (masterTimeManager)
         {
-            // Clearing the flag lets the next instance whose OnEnable runs take over advancing the
-            // offset.
-            masterTimeManager = MasterTimeManagerSet = false;
+            // Freeing the number lets the next instance with it to be enabled or updated take over
+            // advancing the offset.
+            masterTimeManager = false;
+            MasterTimeManagerSet.Remove(staticNumber);
         }
     }
 
@@ -52,6 +56,8 @@ public class ScrollingTexture : MonoBehaviour
         if (!TextureOffsets.ContainsKey(staticNumber))
             TextureOffsets.Add(staticNumber, Vector3.zero);
 
+        // An instance whose number has lost its master takes over.
+        masterTimeManager = masterTimeManager || MasterTimeManagerSet.Add(staticNumber);
         // With a speed of (2, 0), one second moves the offset 2 units along x.
         if (masterTimeManager)
             TextureOffsets[staticNumber] += Time.deltaTime * this.scrollingSpeed; 

@@ -53,6 +53,7 @@ public class WaypointPathRenderer : MonoBehaviour
         if (currentPlacingTower == null)
         {
             ClearRenderers();
+            currentGridPoints = null;
             return;
         }
 
@@ -70,9 +71,12 @@ public class WaypointPathRenderer : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// In placing mode the routes are drawn with the tower being placed, if any.
+    /// </summary>
     private void SetLineRenderers(IReadOnlyList<IReadOnlyList<Point2D>> invalidatedPaths)
     {
-        SetLineRenderers(invalidatedPaths, null);
+        SetLineRenderers(invalidatedPaths, onlyWhenActivelyPlacingTowers ? towerListUi?.GetCurrentPlacingTower() : null);
     }
 
     /// <summary>

@@ -41,12 +41,22 @@ public class ViewTests
         var offset = Lines("Routes")[0].material.mainTextureOffset.x;
         Play.Run(0.2f);
         Assert.True(Lines("Routes")[0].material.mainTextureOffset.x > offset);
+
+        // A line keeps scrolling after the line that was enabled before it goes.
+        var lines = Lines("Routes");
+        Array.ForEach(lines, l => l.gameObject.SetActive(false));
+        lines[0].gameObject.SetActive(true);
+        lines[1].gameObject.SetActive(true);
+        lines[0].gameObject.SetActive(false);
+        offset = lines[1].material.mainTextureOffset.x;
+        Play.Run(0.2f);
+        Assert.True(lines[1].material.mainTextureOffset.x > offset);
     }
 
     [Fact]
     public void RoutesAreRedrawnForTheTowerBeingPlacedAndOnceItIsPlaced()
     {
-        var level = Play.Level();
+        var level = Play.Level(l => l.placingRoutes.linePrefab.GetComponent<ScrollingTexture>().staticNumber = 1);
         Assert.True(Play.Run(2, () => Lines("Routes").Length == 3));
         var tile = Points(Lines("Routes").Single(l => Points(l)[0].x == -7.5f)).First(p => p.x == 10.5f);
         Func<LineRenderer, bool> crossesTower = l => Points(l).Any(p => p.x > 10.4f && p.x < 11.6f && p.y > tile.y - 0.1f && p.y < tile.y + 1.1f);
@@ -54,13 +64,22 @@ public class ViewTests
         Assert.InRange(crossing, 1, 2);
 
         Program.Run("drag", "0", "10.3", (tile.y - 0.8f).ToString());
-        Assert.True(Play.Run(2, () => Lines("PlacingRoutes").Length == 3));
-        Assert.DoesNotContain(Lines("PlacingRoutes"), l => crossesTower(l));
+        Assert.True(Play.Run(2, () => Lines("PlacingRoutes").Length == 3 && !Lines("PlacingRoutes").Any(crossesTower)));
         Assert.Equal(crossing, Lines("Routes").Count(crossesTower));
+        // These lines have their own scrolling number; both kinds scroll.
+        var offsets = new[] { "Routes", "PlacingRoutes" }.Select(r => Lines(r)[0].material.mainTextureOffset.x).ToArray();
+        Play.Run(0.2f);
+        Assert.True(Lines("Routes")[0].material.mainTextureOffset.x > offsets[0]);
+        Assert.True(Lines("PlacingRoutes")[0].material.mainTextureOffset.x > offsets[1]);
 
         Program.Run("drop");
         Assert.Empty(Lines("PlacingRoutes"));
         Assert.True(Play.Run(2, () => Lines("Routes").Length == 3 && !Lines("Routes").Any(crossesTower)));
+
+        // Placing again over the same tiles draws the routes again.
+        Play.Run(0.5f);
+        Program.Run("drag", "0", "10.3", (tile.y - 0.8f).ToString());
+        Assert.True(Play.Run(2, () => Lines("PlacingRoutes").Length == 3));
     }
 
     [Fact]
