@@ -58,11 +58,7 @@ public class RoundTests
 
         Play.Run(0.2f);
         Assert.Equal(2, spawner.currentRound);
-        foreach (var mob in Object.FindObjectsOfType<Creature>())
-        {
-            mob.TakeDamage(1000);
-        }
-
+        KillAll();
         Assert.True(Play.Run(0.1f, () => spawner.currentRound == 3));
         Assert.False(spawner.IsLevelCompleted);
         Assert.True(Play.Run(0.1f, () => Mobs("Goblin").Length == 1));
