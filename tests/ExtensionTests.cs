@@ -6,7 +6,7 @@ using Xunit;
 public class ExtensionTests
 {
     [Fact]
-    public void Job19_MinByFindIndexAddOrCreateAndCloneDoAsTheirCommentsSay()
+    public void MinByFindIndexAddOrCreateAndCloneDoAsTheirCommentsSay()
     {
         Assert.Equal("bb", new[] { "ccc", "bb", "dd" }.MinBy(s => s.Length));
         Assert.Equal("ccc", new[] { "bb", "ccc" }.MinBy(s => s.Length, Comparer<int>.Create((a, b) => b - a)));

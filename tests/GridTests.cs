@@ -7,7 +7,7 @@ using Xunit;
 public class GridTests
 {
     [Fact]
-    public void Job1_GridRefusesTakenAndOffGridTilesAndReleaseFreesThem()
+    public void GridRefusesTakenAndOffGridTilesAndReleaseFreesThem()
     {
         var level = Play.Level();
         var grid = level.grid;
@@ -43,7 +43,7 @@ public class GridTests
     }
 
     [Fact]
-    public void Job2_PathGoesAroundTheWallThroughItsGapInFourNeighbourSteps()
+    public void PathGoesAroundTheWallThroughItsGapInFourNeighbourSteps()
     {
         var level = Play.Level();
         var path = level.pathfinder.GetPath(level.Tile(-16, 0), level.Tile(16, 0)).ToArray();
@@ -90,7 +90,7 @@ public class GridTests
     }
 
     [Fact]
-    public void Job18_LevelOccupantsLockOnLoadAndADestroyableOneDiesAndFreesItsTiles()
+    public void LevelOccupantsLockOnLoadAndADestroyableOneDiesAndFreesItsTiles()
     {
         var level = Play.Level(l => l.wall[0].Destroyable = true);
         Assert.All(level.wall, w => Assert.True(w.IsPlaced));

@@ -30,7 +30,7 @@ public class MobTests
     private static float Distance(Creature creature, float x, float y) => Vector2.Distance(creature.transform.position, new Vector2(x, y));
 
     [Fact]
-    public void Job5_AMobWalksEveryLegAndDiesAtTheGoalWithoutPaying()
+    public void AMobWalksEveryLegAndDiesAtTheGoalWithoutPaying()
     {
         // A sprite drawn facing left, and a turn waypoint off the tile centre that rounds to (-8, -6).
         var (level, goblin) = OneGoblin(20, l =>
@@ -88,7 +88,7 @@ public class MobTests
     }
 
     [Fact]
-    public void Job6_DamageLowersHealthAndADeathByDamagePaysCoins()
+    public void DamageLowersHealthAndADeathByDamagePaysCoins()
     {
         var level = Play.Level();
         var goblin = Play.Spawn<Creature>(level.goblin, 0, 0);
@@ -105,7 +105,7 @@ public class MobTests
     }
 
     [Fact]
-    public void Job10_PooledObjectsComeBackReinitialised()
+    public void PooledObjectsComeBackReinitialised()
     {
         var level = Play.Level();
         var tower = Play.Spawn<Tower>(level.canonTower, 6, 6);
@@ -131,7 +131,7 @@ public class MobTests
     }
 
     [Fact]
-    public void Job12_HealthBarsShowTheFillAndHideAtFullHealthAndAfterAWhile()
+    public void HealthBarsShowTheFillAndHideAtFullHealthAndAfterAWhile()
     {
         var level = Play.Level();
         var goblin = Play.Spawn<Creature>(level.goblin, 0, 0);

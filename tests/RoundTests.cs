@@ -14,7 +14,7 @@ public class RoundTests
     private static Creature[] Mobs(string name) => Object.FindObjectsOfType<Creature>().Where(c => c.name.StartsWith(name)).ToArray();
 
     [Fact]
-    public void Job4_TheFirstRoundStartsAfterItsDelayAndSpawnsOnTheDefaultWaypoints()
+    public void TheFirstRoundStartsAfterItsDelayAndSpawnsOnTheDefaultWaypoints()
     {
         var level = Play.Level(l => l.spawner.rounds[0].roundDelay = 1);
         Play.Run(0.9f);

@@ -8,7 +8,7 @@ using Xunit;
 public class TicketMasterTests
 {
     [Fact]
-    public void Job3_WorkRunsOnAWorkerAndItsResultReachesTheListenerInUpdate()
+    public void WorkRunsOnAWorkerAndItsResultReachesTheListenerInUpdate()
     {
         var level = Play.Level();
         var mainThread = Environment.CurrentManagedThreadId;

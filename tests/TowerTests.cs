@@ -11,7 +11,7 @@ using Xunit;
 public class TowerTests
 {
     [Fact]
-    public void Job7_ADroppedTowerIsPlacedWhereThePointerSnapsAndPaidFor()
+    public void ADroppedTowerIsPlacedWhereThePointerSnapsAndPaidFor()
     {
         var level = Play.Level();
         var dragCamera = level.camera.GetComponent<DragCamera>();
@@ -60,7 +60,7 @@ public class TowerTests
     }
 
     [Fact]
-    public void Job8_TheCanonHitsItsTargetWithTheTowersDamageAndTheRockExplosionPlaysOnce()
+    public void TheCanonHitsItsTargetWithTheTowersDamageAndTheRockExplosionPlaysOnce()
     {
         var level = Play.Level(l => l.canonSpecification.damage = 12);
         Play.Spawn<Tower>(level.canonTower, 0, -4);
@@ -102,7 +102,7 @@ public class TowerTests
     }
 
     [Fact]
-    public void Job9_TheArrowTowerShootsStraightAtTheMobNearestItsGoal()
+    public void TheArrowTowerShootsStraightAtTheMobNearestItsGoal()
     {
         var level = Play.Level();
         var standing = Play.Spawn<Creature>(level.goblin, 2, -4);
@@ -129,7 +129,7 @@ public class TowerTests
     }
 
     [Fact]
-    public void Job13_PlacementIndicatorsShowWhilePlacingAndHideOncePlaced()
+    public void PlacementIndicatorsShowWhilePlacingAndHideOncePlaced()
     {
         var level = Play.Level();
         Program.Run("drag", "0", "5.8", "8.2");

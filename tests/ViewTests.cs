@@ -7,7 +7,7 @@ using Xunit;
 public class ViewTests
 {
     [Fact]
-    public void Job11_HudTextsFollowTheGameAndButtonsShowPriceAndIcon()
+    public void HudTextsFollowTheGameAndButtonsShowPriceAndIcon()
     {
         var level = Play.Level();
         Assert.Equal("250", level.money.text);
@@ -29,7 +29,7 @@ public class ViewTests
     private static Vector3[] Points(LineRenderer line) => Enumerable.Range(0, line.positionCount).Select(line.GetPosition).ToArray();
 
     [Fact]
-    public void Job14_OneScrollingLineIsDrawnForEachLegOfEachDistinctRoute()
+    public void OneScrollingLineIsDrawnForEachLegOfEachDistinctRoute()
     {
         Play.Level();
         Assert.True(Play.Run(2, () => Lines("Routes").Length == 3));
@@ -83,7 +83,7 @@ public class ViewTests
     }
 
     [Fact]
-    public void Job15_DraggingPansTheMapAndTheCameraStaysOverTheBackground()
+    public void DraggingPansTheMapAndTheCameraStaysOverTheBackground()
     {
         var level = Play.Level();
         Program.Run("pan", "3", "1");
@@ -98,7 +98,7 @@ public class ViewTests
     }
 
     [Fact]
-    public void Job16_KeyPLogsThePathsComputedAndTheirRate()
+    public void KeyPLogsThePathsComputedAndTheirRate()
     {
         Play.Level();
         var output = new StringWriter();
@@ -117,7 +117,7 @@ public class ViewTests
     }
 
     [Fact]
-    public void Job17_StartUpSettingsPaceTheFrames()
+    public void StartUpSettingsPaceTheFrames()
     {
         Assert.Equal(1, QualitySettings.vSyncCount);
         Assert.Equal(100, Application.targetFrameRate);
