@@ -40,7 +40,7 @@ public class PathfinderPerformanceTest : MonoBehaviour
 
             long end = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 
-            Debug.Log($"Calculated {runs} paths in {(end - start) / (float)1000}s with {runs / ((float)(end - start) / 1000)} path/s");
+            Debug.Log($"Calculated {runs} paths in {(end - start) / 1000f}s with {runs / ((float)(end - start) / 1000)} path/s");
         }
         catch (Exception e)
         {

@@ -91,7 +91,7 @@ namespace Assets.Src.Weapons
                 //if the objecthit equals the target the projectile was initiatlly targetting, we dont want to run this i
                 //because the projectile will hit the target and apply damage to it
                 //we only want to apply the explosion damage to other targets, to avoid double hits
-                if (damagable is IDamagable && this.projectile?.target.idamagable != (IDamagable)damagable)
+                if (this.projectile?.target.idamagable != damagable)
                     damagable.TakeDamage(toApplyDropOff.percentage * this.damage * 0.01f);
             }
         }
