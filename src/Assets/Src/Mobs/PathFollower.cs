@@ -360,7 +360,7 @@ namespace Assets.Src.Mobs
             {
                 // Skip the first entry as that's the current tile
                 int stepsToRemove = 0;
-                bool noTileOccupant = false;
+                bool foundCurrentPathPoint = false;
                 // Looks at entries 2 to 4; entry 1 is the tile being stood on.
                 foreach (Point2D nextTile in path.Skip(1).Take(3))
                 {
@@ -378,14 +378,14 @@ namespace Assets.Src.Mobs
 
                     if (currentPathPoint == nextTile)
                     {
-                        noTileOccupant = true;
+                        foundCurrentPathPoint = true;
                         break;
                     }
                 }
 
                 // Nothing is removed unless the current point was actually found before an
                 // occupied or missing tile.
-                if (noTileOccupant == false)
+                if (foundCurrentPathPoint == false)
                 {
                     return;
                 }
